@@ -47,9 +47,9 @@ internal sealed class SonoBusInstaller
             using var response = await _httpClient.GetAsync(_settings.SonoBusInstallerUrl, HttpCompletionOption.ResponseHeadersRead);
             response.EnsureSuccessStatusCode();
 
-            await using (var input = await response.Content.ReadAsStreamAsync())
+            using (var input = await response.Content.ReadAsStreamAsync())
             {
-                await using var output = File.Create(installerPath);
+                using var output = File.Create(installerPath);
                 await input.CopyToAsync(output);
             }
 

@@ -30,7 +30,7 @@ public class JoinTests
     [InlineData(NoServerUrl, "rehearsal-7f3a", "WelviNo Desktop could not retrieve the room information.")]
     public async Task FailedExchangeEndsInItsMessage(string exchangeUrl, string token, string message)
     {
-        var result = await Coordinator(exchangeUrl).JoinAsync(new JoinRequest("", "", null) { Token = token }, null!, CopySonoBus());
+        var result = await Coordinator(exchangeUrl).JoinAsync(new JoinRequest("", "", null) { Token = token }, null!);
 
         Assert.False(result.Succeeded);
         Assert.Equal(message, result.Message);

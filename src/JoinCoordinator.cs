@@ -79,7 +79,7 @@ internal sealed class JoinCoordinator
             };
             startInfo.ArgumentList.Add(webLink);
 
-            var process = Process.Start(startInfo);
+            using var process = Process.Start(startInfo);
             if (process is not null)
             {
                 _logger.Info("Started SonoBus with the resolved WelviNo room link.");

@@ -55,7 +55,7 @@ internal sealed class SonoBusInstaller
 
             _logger.Info($"SonoBus installer saved to {installerPath}");
 
-            var process = Process.Start(new ProcessStartInfo
+            using var process = Process.Start(new ProcessStartInfo
             {
                 FileName = installerPath,
                 UseShellExecute = true,
